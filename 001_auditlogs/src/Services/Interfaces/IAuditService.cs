@@ -1,0 +1,31 @@
+using audit.Model;
+using audit_logs.Models;
+using audit_logs.Models.DTO;
+using System.Security.Claims;
+
+namespace audit_logs.Services.Interfaces;
+public interface IAuditService
+{
+    Task RecordAuditAsync(AuditRecord auditRecord);
+
+    /// <summary>
+    /// Builds an entry from the signed-in user and the data before and after the change.
+    /// </summary>
+    Task CreateAuditLogAsync(ClaimsPrincipal user, object dataOriginal, object dataModified, string? reason = null);
+
+    Task CreateAuditLogAsync(AuditLogData auditLogData);
+    
+    Task<PaginatedLogsResultDto<AuditRecordDto>> GetAuditLogsBySpecificFilterAsync(SpecificAuditLogFilterDto filterDto);
+
+    Task<PaginatedLogsResultDto<AuditRecordDto>> GetAuditLogsMatchingTextOrDateAsync(AuditLogTextOrDateSearchDTO filtertTextOrDateDto);
+
+    /// <summary>
+    /// Copies the source so its state can be kept before it is changed.
+    /// </summary>
+    Task<T> DeepCopyAsync<T>(T source);
+
+    /// <summary>
+    /// Copies the source by going through JSON.
+    /// </summary>
+    Task<T> JsonDeepCopyAsync<T>(T source);
+}

@@ -1,0 +1,18 @@
+using audit_logs.Models.DTO;
+using System.Collections.Generic;
+
+namespace audit_logs.Models
+{
+    /// <summary>
+    /// One page of query results, with the totals needed to render paging controls for any record
+    /// type.
+    /// </summary>
+    public class PaginatedLogsResultDto<T>
+    {
+        public int CurrentPage { get; set; }
+        public int PageSize { get; set; }
+        public long TotalRecords { get; set; }
+        public int TotalPages { get; set; }
+        public IEnumerable<T> Records { get; set; } = null!;
+    }
+}

@@ -1,0 +1,415 @@
+using audit.Model;
+using audit_logs.Models;
+using NUnit.Framework;
+using System.Security.Claims;
+using audit_logs.Services;
+using audit_logs.Models.DTO;
+using MongoDB.Bson;
+
+namespace audit_test.Repository;
+
+/// <summary>
+/// Integration tests that run AuditService against the Mongo2Go instance started once by
+/// IntegrationDb, so every test talks to a real database rather than a mock.
+/// </summary>
+public class AuditServiceIntegrationTests
+{
+    private AuditService _service;
+
+    [SetUp]
+    [Order(1)]
+    public void Setup()
+    {
+        // Dropping the collection before each test is what lets the count assertions expect exact
+        // totals; without it, records left by earlier tests would inflate every count.
+        IntegrationDb.Database.DropCollectionAsync("audit_records").Wait();
+        // A new service per test keeps no state between tests; it shares only the static database
+        // handle.
+        _service = new AuditService(IntegrationDb.Database);
+    }
+
+    [Test]
+    public async Task RecordAuditAsync_CreatesAndRetrievesAuditRecord()
+    {
+        // Arrange
+        var changes = new List<AuditRecord.Change>()
+        {
+            new AuditRecord.Change
+            {
+                Field = "Username",
+                OldValue = "oldUser",
+                NewValue = "newUser",
+                ValueType = "String"
+            }
+        };
+
+        // Inserting an AuditRecord directly tests storage and retrieval alone, with no change
+        // detection involved.
+        var auditLogData = new AuditRecord
+        {
+            EntityType = "User",
+            RecordId = "1",
+            UserId = "123",
+            ActionType = "Update",
+            ActionTime = DateTime.UtcNow,
+            Reason = "Testing change detection",
+            UserIpAddress = "127.0.0.1",
+            Changes = changes
+        };
+
+        // Act
+        await _service.RecordAuditAsync(auditLogData);
+        // Reading goes through the repository rather than the service, so the assertions check
+        // what was actually persisted.
+        var allRecords = await _service.AuditLogRepository.GetAllAuditRecordsAsync();
+
+        // Assert
+
+        Assert.AreEqual(1, allRecords.Count, "There should be exactly three audit record in the database.");
+
+        // With exactly one record in a freshly dropped collection, index 0 is unambiguous.
+        var storedRecord = allRecords[0];
+        Assert.AreEqual(auditLogData.EntityType, storedRecord.EntityType);
+        Assert.AreEqual(auditLogData.RecordId, storedRecord.RecordId);
+        Assert.AreEqual(auditLogData.UserId, storedRecord.UserId);
+        Assert.AreEqual(auditLogData.ActionType, storedRecord.ActionType);
+        Assert.AreEqual(auditLogData.Reason, storedRecord.Reason);
+
+    }
+
+    [Test]
+    public async Task GetAllAuditRecords_ReturnsAllRecords()
+    {
+        // Arrange: Create two audit records
+        var records = new List<AuditRecord>
+        {
+        new AuditRecord {
+            EntityType = "User",
+            RecordId = "1",
+            UserId = "123",
+            ActionType = "Create",
+            ActionTime = DateTime.UtcNow,
+            Reason = "Test Reason 1"},
+        new AuditRecord
+        {
+            EntityType = "Admin",
+            RecordId = "2",
+            UserId = "456",
+            ActionType = "Delete",
+            ActionTime = DateTime.UtcNow,
+            Reason = "Test Reason 2"
+        }
+        };
+
+        // Records are inserted one at a time through the repository, so this test does not depend
+        // on any batching in the service.
+        foreach (var rec in records)
+        {
+            await _service.AuditLogRepository.InsertOneAsync(rec);
+        }
+
+        // Act: Retrieve all records
+        var allRecords = await _service.AuditLogRepository.GetAllAuditRecordsAsync();
+
+        // Assert: Verify that the records exist in the database
+        Assert.AreEqual(2, allRecords.Count, "All records should be retrieved.");
+        // Exists is used instead of indexing because the test does not assume the order in which
+        // records are returned.
+        Assert.IsTrue(allRecords.Exists(r => r.RecordId == "1" && r.EntityType == "User"));
+        Assert.IsTrue(allRecords.Exists(r => r.RecordId == "2" && r.EntityType == "Admin"));
+    }
+
+    /// <summary>
+    /// The ClaimsPrincipal built here is never passed to the service; this overload takes
+    /// everything it needs from AuditLogData.
+    /// </summary>
+    [Test]
+    public async Task DetectChangesAsync_DetectsAndRecordsChanges()
+    {
+        // Arrange: Create ClaimsPrincipal for authenticated user
+        var user = new ClaimsPrincipal(new ClaimsIdentity(new Claim[]
+        {
+            new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", "testUser"),
+            new Claim("IpAddress", "127.0.0.1")
+        }));
+
+        // Create sample audit log data
+        var auditLogData = new AuditLogData
+        {
+            OriginalJson = "{\"nhc\":\"C469\",\"person\":{\"admTime\":\"2024-11-26T12:03:36.276Z\",\"birthDate\":\"2024-11-02\",\"firstName\":\"Test Name\",\"secondName\":\"Sample\",\"gender\":\"Male\",\"allergies\":\"\",\"ids\":{\"MR\":\"C469\"},\"historicalIds\":{}},\"unitId\":\"662760a96bdc7150b49fe29d\",\"admissionDate\":\"2024-11-26T12:03:36.276Z\",\"allergies\":\"\",\"diagnosis\":{\"optionType\":null,\"name\":\"Absceso amebiano del cerebro\",\"iconDefault\":null,\"iconLight\":null,\"iconDark\":null,\"color\":null,\"bgColor\":null,\"description\":\"A06.6\",\"initDate\":null,\"endDate\":null},\"origin\":{\"optionType\":null,\"name\":\"3A ucip\",\"iconDefault\":null,\"iconLight\":null,\"iconDark\":null,\"color\":null,\"bgColor\":null,\"description\":null,\"initDate\":null,\"endDate\":null},\"pointOfCareId\":null,\"languageBarrier\":\"\",\"originAux\":\"\",\"diagnosisAux\":\"Absceso amebiano del cerebro\"}",
+            ModifiedJson = null,
+            EntityType = "User",
+            RecordId = "1",
+            UserId = "123",
+            ActionType = "Update",
+            ActionTime = DateTime.UtcNow,
+            Reason = "Testing change detection",
+            UserIpAddress = "127.0.0.1"
+        };
+
+        // Act: Call CreateAuditLogAsync
+        await _service.CreateAuditLogAsync(auditLogData);
+
+        // Assert: Verify audit log record in the database
+        var allRecords = await _service.AuditLogRepository.GetAllAuditRecordsAsync();
+
+        // Verify that one audit log was created
+        Assert.AreEqual(1, allRecords.Count, "Debe haber exactamente un registro de auditoría en la base de datos.");
+
+        // The expected count of ten changes follows from comparing the original JSON against a
+        // null modified JSON, so the number depends on how the service flattens the nested objects
+        // in that JSON.
+        var storedRecord = allRecords[0];
+
+        // Validate basic fields
+        Assert.AreEqual(auditLogData.EntityType, storedRecord.EntityType);
+        Assert.AreEqual(auditLogData.RecordId, storedRecord.RecordId);
+        Assert.AreEqual(auditLogData.UserId, storedRecord.UserId);
+        Assert.AreEqual(auditLogData.ActionType, storedRecord.ActionType);
+        Assert.AreEqual(auditLogData.Reason, storedRecord.Reason);
+
+        // Verify changes
+        Assert.That(storedRecord.Changes.Count, Is.EqualTo(10), "Debería detectar tres cambios.");
+
+    }
+
+    [Test]
+    public async Task GetAuditLogsAsync_ReturnsPaginatedRecords()
+    {
+        // Arrange: Create enough audit records to span multiple pages. For example, 20 records.
+        var records = new List<AuditRecord>();
+        // Twenty records with a page size of five give 20 / 5 = 4 full pages, which is the
+        // TotalPages value asserted below.
+        for (int i = 1; i <= 20; i++)
+        {
+            // Each record carries one change whose values depend on i, so a returned record can be
+            // traced back to its insertion index.
+            records.Add(new AuditRecord
+            {
+                EntityType = "TestEntity",
+                RecordId = i.ToString(),
+                UserId = $"User{i}",
+                ActionType = "Create",
+                ActionTime = DateTime.UtcNow,
+                Reason = $"Test Reason {i}",
+                Changes = new List<AuditRecord.Change>
+                {
+                    new AuditRecord.Change
+                    {
+                        Field = $"Field{i}",
+                        OldValue = $"OldValue{i}",
+                        NewValue = $"NewValue{i}",
+                        ValueType = "String"
+                    }
+                }
+            });
+        }
+        foreach (var record in records)
+        {
+            await _service.AuditLogRepository.InsertOneAsync(record);
+        }
+
+        // These locals must match the values placed in the DTO, because the assertions compare
+        // against the locals rather than the DTO.
+        int pageNumber = 1;
+        int pageSize = 5;
+        var auditLogParametersDto = new SpecificAuditLogFilterDto
+        {
+            pageNumber = 1,
+            pageSize = 5
+        };
+        // The filter sets only paging fields, so every stored record matches and TotalRecords
+        // should equal the number inserted.
+        PaginatedLogsResultDto<AuditRecordDto> paginatedResult = await _service.GetAuditLogsBySpecificFilterAsync(auditLogParametersDto);
+
+        // Assert
+
+        Assert.AreEqual(pageSize, paginatedResult.Records.Count(), "The number of records should match the page size.");
+        Assert.AreEqual(20, paginatedResult.TotalRecords, "The total number of records should match the inserted records.");
+        // Assuming there are 20 records total and 5 per page, there should be 4 pages.
+        Assert.AreEqual(4, paginatedResult.TotalPages, "The total pages should be calculated correctly.");
+        Assert.AreEqual(pageNumber, paginatedResult.CurrentPage, "The current page should be correct.");
+
+
+        // As an additional check, verify one record's content in the returned page.
+        var firstRecord = paginatedResult.Records.First();
+        Assert.AreEqual("TestEntity", firstRecord.EntityType);
+        // Expecting RecordId "1" first assumes the unfiltered query returns records in insertion
+        // order; if the service sorts differently, this assertion changes meaning.
+        Assert.AreEqual("1", firstRecord.RecordId);
+        Assert.AreEqual("User1", firstRecord.UserId);
+        Assert.AreEqual("Create", firstRecord.ActionType);
+        Assert.IsNotNull(firstRecord.Changes);
+        Assert.AreEqual(1, firstRecord.Changes.Count, "There should be exactly one change in the first record.");
+
+        // Checking the nested change shows that the entity-to-DTO mapping copies the change list
+        // and not just the top-level fields.
+        ChangeDto firstChange = firstRecord.Changes.First();
+        Assert.AreEqual("Field1", firstChange.Field);
+        Assert.AreEqual("OldValue1", firstChange.OldValue);
+        Assert.AreEqual("NewValue1", firstChange.NewValue);
+        Assert.AreEqual("String", firstChange.ValueType);
+    }
+
+
+    /// <summary>
+    /// This overload takes the user identity and IP address from the ClaimsPrincipal and works out
+    /// the action type itself from which of the two objects is null.
+    /// </summary>
+    [Test]
+    public async Task CreateAuditLogAsync_CreatesCorrectAuditLog()
+    {
+        // Arrange
+        var user = new ClaimsPrincipal(new ClaimsIdentity(new Claim[]
+        {
+            new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", "testUser"),
+            new Claim("IpAddress", "127.0.0.1")
+        }));
+
+        // Anonymous types give the stored EntityType of "AnonymousType", and the shared Id makes
+        // the record id line up with dataOriginal.Id.
+        var dataOriginal = new { Id = ObjectId.GenerateNewId(), Name = "OldName", Email = "old@example.com" };
+        var dataModified = new { Id = dataOriginal.Id, Name = "NewName", Email = "new@example.com" };
+
+        string reason = "Updating user details";
+
+        // Act
+        await _service.CreateAuditLogAsync(user, dataOriginal, dataModified, reason);
+
+        // Assert
+        var allRecords = await _service.AuditLogRepository.GetAllAuditRecordsAsync();
+
+        Assert.AreEqual(1, allRecords.Count, "There should be exactly one audit log entry.");
+
+        var storedRecord = allRecords[0];
+        // The service writes the lowercase action names "update", "create" and "delete", unlike
+        // the capitalised values the tests insert directly.
+        Assert.AreEqual("AnonymousType", storedRecord.EntityType);
+        Assert.AreEqual(dataOriginal.Id.ToString(), storedRecord.RecordId);
+        Assert.AreEqual("testUser", storedRecord.UserId);
+        Assert.AreEqual("update", storedRecord.ActionType);
+        Assert.AreEqual(reason, storedRecord.Reason);
+        Assert.AreEqual("127.0.0.1", storedRecord.UserIpAddress);
+
+        // Verify the changes recorded
+        Assert.AreEqual(2, storedRecord.Changes.Count, "There should be exactly two detected changes.");
+
+        // Changes are looked up by field name, so their order within the list does not matter.
+        var nameChange = storedRecord.Changes.Find(c => c.Field == "Name");
+        Assert.NotNull(nameChange, "There should be a change in the 'Name' field.");
+        // The stored values are BsonValues, so AsString is needed to compare them as strings, and
+        // it throws if the stored value is not a BSON string.
+        Assert.AreEqual("OldName", nameChange.OldValue.AsString);
+        Assert.AreEqual("NewName", nameChange.NewValue.AsString);
+        Assert.AreEqual("string", nameChange.ValueType);
+
+        var emailChange = storedRecord.Changes.Find(c => c.Field == "Email");
+        Assert.NotNull(emailChange, "There should be a change in the 'Email' field.");
+        Assert.AreEqual("old@example.com", emailChange.OldValue.AsString);
+        Assert.AreEqual("new@example.com", emailChange.NewValue.AsString);
+        Assert.AreEqual("string", emailChange.ValueType);
+    }
+
+    /// <summary>
+    /// With no IpAddress claim the test asserts nothing about UserIpAddress; it only checks that
+    /// creating the log does not fail.
+    /// </summary>
+    [Test]
+    public async Task CreateAuditLogAsync_WithNullIpAndDataOriginal_CreatesCorrectAuditLog()
+    {
+        // Arrange
+        var user = new ClaimsPrincipal(new ClaimsIdentity(new Claim[]
+        {
+            new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", "testUser")
+            // No IP claim to test null IP handling
+        }));
+
+        // A null original marks a creation, so every field of dataModified, Id included, is
+        // expected to show up as a change.
+        object dataOriginal = null; // No original data; simulates creation
+
+        var dataModified = new { Id = ObjectId.GenerateNewId(), Name = "NewName", Email = "new@example.com" };
+
+        string reason = "Creating new user";
+
+        // Act
+        await _service.CreateAuditLogAsync(user, dataOriginal, dataModified, reason);
+
+        // Assert
+        var allRecords = await _service.AuditLogRepository.GetAllAuditRecordsAsync();
+
+        Assert.AreEqual(1, allRecords.Count, "There should be exactly one audit log entry.");
+
+        var storedRecord = allRecords[0];
+        Assert.AreEqual("AnonymousType", storedRecord.EntityType);
+        Assert.AreEqual(dataModified.Id.ToString(), storedRecord.RecordId);
+        Assert.AreEqual("testUser", storedRecord.UserId);
+        Assert.AreEqual("create", storedRecord.ActionType);
+        Assert.AreEqual(reason, storedRecord.Reason);
+
+        // Verify the changes recorded
+        Assert.AreEqual(3, storedRecord.Changes.Count, "There should be exactly two detected changes.");
+
+        var nameChange = storedRecord.Changes.Find(c => c.Field == "Name");
+        Assert.NotNull(nameChange, "There should be a change in the 'Name' field.");
+        // On creation the old value is stored as BsonNull, not left missing, so IsBsonNull is the
+        // right check.
+        Assert.IsTrue(nameChange.OldValue.IsBsonNull, "Old value should be null for new creations.");
+        Assert.AreEqual("NewName", nameChange.NewValue.AsString);
+        Assert.AreEqual("string", nameChange.ValueType);
+        var emailChange = storedRecord.Changes.Find(c => c.Field == "Email");
+        Assert.NotNull(emailChange, "There should be a change in the 'Email' field.");
+        Assert.IsTrue(emailChange.OldValue.IsBsonNull, "Old value should be null for new creations.");
+        Assert.AreEqual("new@example.com", emailChange.NewValue.AsString);
+        Assert.AreEqual("string", emailChange.ValueType);
+    }
+
+    [Test]
+    public async Task CreateAuditLogAsync_WithNullIpAndDataModified_CreatesCorrectAuditLog()
+    {
+        // Arrange
+        var user = new ClaimsPrincipal(new ClaimsIdentity(new Claim[]
+        {
+            new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", "testUser")
+            // No IP claim to test null IP handling
+        }));
+
+        // A null modified object marks a deletion; the record id then has to come from
+        // dataOriginal.
+        object dataModified = null; // No modified data; simulates deletion
+
+        var dataOriginal = new { Id = ObjectId.GenerateNewId(), Name = "OldName", Email = "old@example.com" };
+
+        string reason = "Deleting user";
+
+        // Act
+        await _service.CreateAuditLogAsync(user, dataOriginal, dataModified, reason);
+
+        // Assert
+        var allRecords = await _service.AuditLogRepository.GetAllAuditRecordsAsync();
+
+        Assert.AreEqual(1, allRecords.Count, "There should be exactly one audit log entry.");
+
+        var storedRecord = allRecords[0];
+        Assert.AreEqual("AnonymousType", storedRecord.EntityType);
+        Assert.AreEqual(dataOriginal.Id.ToString(), storedRecord.RecordId);
+        Assert.AreEqual("testUser", storedRecord.UserId);
+        Assert.AreEqual("delete", storedRecord.ActionType);
+        Assert.AreEqual(reason, storedRecord.Reason);
+
+        // Verify the changes recorded
+        Assert.AreEqual(3, storedRecord.Changes.Count, "There should be exactly two detected changes.");
+
+        var nameChange = storedRecord.Changes.Find(c => c.Field == "Name");
+        Assert.NotNull(nameChange, "There should be a change in the 'Name' field.");
+        Assert.AreEqual("OldName", nameChange.OldValue.AsString, "Old value should be 'OldName'.");
+        Assert.IsTrue(nameChange.NewValue.IsBsonNull, "New value should be null for deletions.");
+        Assert.AreEqual("string", nameChange.ValueType);
+
+        var emailChange = storedRecord.Changes.Find(c => c.Field == "Email");
+        Assert.NotNull(emailChange, "There should be a change in the 'Email' field.");
+        Assert.AreEqual("old@example.com", emailChange.OldValue.AsString, "Old value should be 'old@example.com'.");
+        Assert.IsTrue(emailChange.NewValue.IsBsonNull, "New value should be null for deletions.");
+        Assert.AreEqual("string", emailChange.ValueType);
+    }
+}
