@@ -23,6 +23,8 @@ public static class ServiceCollectionExtensions
         // The audit service is scoped, one instance per request, alongside the scoped deep copy
         // service.
         services.AddScoped<IAuditService, AuditService>();
+        // The audit service reads the caller's IP address from the current request.
+        services.AddHttpContextAccessor();
 
         return services;
     }

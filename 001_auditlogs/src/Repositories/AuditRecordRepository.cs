@@ -4,18 +4,31 @@ using MongoDB.Bson;
 using MongoDB.Driver;
 using System.Linq.Expressions;
 using audit_logs.Repositories.Interfaces;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace audit_logs.Repositories;
 /// <summary>
 /// Audit collection access; InsertBatch logs failures and reports 0 inserted instead of throwing.
 /// </summary>
-public class AuditRecordRepository(IAppLogger<AuditRecordRepository> logger) : MongoRepository<AuditRecord>, IAuditRecordRepository
+public class AuditRecordRepository(IMongoDatabase db, ILogger<AuditRecordRepository> logger) : MongoRepository<AuditRecord>(db), IAuditRecordRepository
 {
+    /// <summary>
+    /// For callers without a logger: failures of InsertBatch are then not logged.
+    /// </summary>
+    public AuditRecordRepository(IMongoDatabase db) : this(db, NullLogger<AuditRecordRepository>.Instance)
+    {
+    }
+
     public override string GetCollectionName()
     {
         return "Audit";
     }
  
+    /// <summary>
+    /// Deletes audit records in the MongoDB collection that are older than the specified date.
+    /// </summary>
+    /// <param name="date">The date to compare against. Records older than this date will be deleted.</param>
+    /// <returns>A task representing the asynchronous operation.</returns>
     public async Task DeleteBeforeDate(DateTime date)
     {
         // Strictly earlier: entries exactly at date are kept.
@@ -24,6 +37,11 @@ public class AuditRecordRepository(IAppLogger<AuditRecordRepository> logger) : M
         );
     }
 
+    /// <summary>
+    /// Inserts a batch of audit records into the MongoDB collection.
+    /// </summary>
+    /// <param name="auditRecords">The collection of audit records to insert.</param>
+    /// <returns>A task representing the asynchronous operation, with the count of inserted records.</returns>
     public async Task<long> InsertBatch(IEnumerable<AuditRecord> auditRecords)
     {
         try
@@ -44,16 +62,27 @@ public class AuditRecordRepository(IAppLogger<AuditRecordRepository> logger) : M
     /// <summary>
     /// RecordId is stored as a string, so the ObjectId is compared in its hex form.
     /// </summary>
+    /// <param name="originId">The ObjectId of the origin.</param>
+    /// <returns>A task representing the asynchronous operation, with a list of audit records.</returns>
     public async Task<List<AuditRecord>> FindAllFromOrigin(ObjectId originId)
     {
         return await Collection.Find(x => x.RecordId == originId.ToString()).ToListAsync(); 
     }
 
+    /// <summary>
+    /// Finds a single audit record by its unique ObjectId.
+    /// </summary>
+    /// <param name="id">The unique ObjectId of the audit record.</param>
+    /// <returns>A task representing the asynchronous operation, with the found AuditRecord or null if not found.</returns>
     public async Task<AuditRecord> FindRecordByIdAsync(ObjectId id)
     {
         return await Collection.Find(x => x.Id == id).FirstOrDefaultAsync();
     }
 
+    /// <summary>
+    /// Retrieves all audit records from the MongoDB collection.
+    /// </summary>
+    /// <returns>A task representing the asynchronous operation, with a list of all audit records.</returns>
     public async Task<List<AuditRecord>> GetAllAuditRecordsAsync()
     {
         return await Collection.Find(Builders<AuditRecord>.Filter.Empty)
@@ -61,6 +90,12 @@ public class AuditRecordRepository(IAppLogger<AuditRecordRepository> logger) : M
             .ToListAsync();
     }
 
+    /// <summary>
+    /// Retrieves a paginated list of audit records from the MongoDB collection.
+    /// </summary>
+    /// <param name="pageNumber">The page number to retrieve.</param>
+    /// <param name="pageSize">The number of records to include on each page.</param>
+    /// <returns>A task representing the asynchronous operation, with a list of audit records for the specified page.</returns>
     public async Task<List<AuditRecord>> GetPaginatedAsync(int pageNumber, int pageSize)
     {
         var filter = Builders<AuditRecord>.Filter.Empty;
@@ -70,8 +105,13 @@ public class AuditRecordRepository(IAppLogger<AuditRecordRepository> logger) : M
 
     }
 
+    /// <summary>
+    /// Retrieves the total count of audit records in the MongoDB collection.
+    /// </summary>
+    /// <returns>A task representing the asynchronous operation, with the total count of audit records.</returns>
     public Task<long> CountDocumentsAsync()
     {
+        // Use the base implementation with an empty filter to count all documents
         return base.CountDocumentsAsync(Builders<AuditRecord>.Filter.Empty);
     }
 }

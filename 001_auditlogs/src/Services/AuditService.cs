@@ -14,14 +14,10 @@ using System.Text.RegularExpressions;
 
 namespace audit_logs.Services;
 
-public partial class AuditService(IDeepCopyService deepCopyService, IJwtService jwtService, IHttpContextAccessor httpContextAccessor, IAppLogger<AuditService> logger, IAuditRecordRepository auditLogRepository) : IAuditService
+public partial class AuditService(IDeepCopyService deepCopyService, IHttpContextAccessor httpContextAccessor, ILogger<AuditService> logger, IAuditRecordRepository auditLogRepository) : IAuditService
 {
+    // Esta propiedad representa el repositorio para acceder a los registros de auditoría. 
     public IAuditRecordRepository AuditLogRepository { get; } = auditLogRepository;
-    // Método que guarda el log de auditoría
-    public async Task RecordAuditAsync(AuditRecord auditRecord)
-    {
-        await AuditLogRepository.InsertOneAsync(auditRecord);
-    }
 
     /// <summary>
     /// Delegates to IDeepCopyService; null input returns default without calling it.
@@ -45,8 +41,12 @@ public partial class AuditService(IDeepCopyService deepCopyService, IJwtService 
         return Task.FromResult(deserializeObject);
     }
 
+    // Este método crea un registro de auditoría a partir de los datos de un usuario y los datos originales y modificados. 
     public async Task CreateAuditLogAsync(ClaimsPrincipal user, object? dataOriginal, object? dataModified, string? reason)
     {
+        if (user == null)
+            throw new ArgumentNullException(nameof(user), "El usuario no puede ser nulo.");
+
         // Prefers the NameIdentifier claim, then the identity name; both missing leaves UserId
         // null.
         var userId = user.FindFirst(ClaimTypes.NameIdentifier)?.Value ?? user.Identity?.Name;
@@ -54,35 +54,48 @@ public partial class AuditService(IDeepCopyService deepCopyService, IJwtService 
         // Null outside an HTTP request.
         var ipAddress = httpContextAccessor.HttpContext?.Connection.RemoteIpAddress?.ToString();
 
+        // The entity is whichever object is not null: its type name and its Id property.
+        var entity = dataOriginal ?? dataModified;
+
         AuditLogData auditLogData = new()
         {
+            EntityType = entity?.GetType().Name,
+            RecordId = entity?.GetType().GetProperty("Id")?.GetValue(entity, null)?.ToString(),
             UserId = userId,
             UserIpAddress = ipAddress,
-            DataOriginal = Utils.JsonConverter.ConvertObjectToJson(dataOriginal),
-            DataModified = Utils.JsonConverter.ConvertObjectToJson(dataModified),
+            OriginalJson = Utils.JsonConverter.ConvertObjectToJson(dataOriginal),
+            ModifiedJson = Utils.JsonConverter.ConvertObjectToJson(dataModified),
             Reason = reason
         };
         await this.CreateAuditLogAsync(auditLogData);
     }
 
+    // Este método crea un registro de auditoría a partir de datos ya convertidos en un objeto AuditLogData. 
     public async Task CreateAuditLogAsync(AuditLogData auditLogData)
     {
+        if (auditLogData == null)
+            throw new ArgumentNullException(nameof(auditLogData), "Los datos de auditoría no pueden ser nulos.");
+
+        // The original may be any object; its JSON text is what is read below.
+        string? dataOriginal = auditLogData.OriginalJson as string ?? Utils.JsonConverter.ConvertObjectToJson(auditLogData.OriginalJson);
+
+        // What the caller set is kept; the rest is derived from the JSON text.
         // Entity type from the first key of the JSON text: a first key like "X.Supplier" gives
         // "supplier" after dropping the closing quote. Uses the modified data when the original is
         // null.
-        string? entityType = auditLogData.DataOriginal?.ToLower() is "null" or null
-            ? auditLogData.DataModified?.ToLower()?.Split(':').First().Split('.').Last()[..^1]
-            : auditLogData.DataOriginal.ToLower().Split(':').First().Split('.').Last()[..^1];
+        string? entityType = auditLogData.EntityType ?? (dataOriginal?.ToLower() is "null" or null
+            ? auditLogData.ModifiedJson?.ToLower()?.Split(':').First().Split('.').Last()[..^1]
+            : dataOriginal.ToLower().Split(':').First().Split('.').Last()[..^1]);
 
         // Generar tu auditoría y guardarla en MongoDB
         AuditRecord auditRecord = new()
         {
-            ActionTime = DateTime.UtcNow,
+            ActionTime = auditLogData.ActionTime == default ? DateTime.UtcNow : auditLogData.ActionTime,
             EntityType = entityType,
-            ActionType = auditLogData.DataOriginal?.ToLower() is "null" or null ? "create" : auditLogData.DataModified?.ToLower() == "null" ? "delete" : "update",
-            RecordId = auditLogData.DataOriginal?.ToLower() is "null" || auditLogData.DataOriginal == null
-                ? Regex.Replace(auditLogData.DataModified?.Split(':')[1].Split(',').First().Replace("\"", "").Replace(" ", ""), @"'([^']*)'", "$1")
-                : Regex.Replace(auditLogData.DataOriginal?.Split(':')[1].Split(',').First().Replace("\"", "").Replace(" ", ""), @"'([^']*)'", "$1")
+            ActionType = auditLogData.ActionType ?? (dataOriginal?.ToLower() is "null" or null ? "create" : auditLogData.ModifiedJson?.ToLower() is "null" or null ? "delete" : "update"),
+            RecordId = auditLogData.RecordId ?? (dataOriginal?.ToLower() is "null" || dataOriginal == null
+                ? Regex.Replace(auditLogData.ModifiedJson?.Split(':')[1].Split(',').First().Replace("\"", "").Replace(" ", ""), @"'([^']*)'", "$1")
+                : Regex.Replace(dataOriginal?.Split(':')[1].Split(',').First().Replace("\"", "").Replace(" ", ""), @"'([^']*)'", "$1"))
 
         };
 
@@ -90,9 +103,9 @@ public partial class AuditService(IDeepCopyService deepCopyService, IJwtService 
         if (auditRecord.RecordId is null)
         {
 
-            auditRecord.RecordId = auditLogData.DataOriginal?.ToLower() is "null"
-            ? auditLogData.DataModified?.Split(':').LastOrDefault()?.Split(',').First().Replace("}", "").Replace("\"", "").Replace(" ", "")
-            : auditLogData.DataOriginal?.Split(':').LastOrDefault()?.Split(',').First().Replace("}", "").Replace("\"", "").Replace(" ", "");
+            auditRecord.RecordId = dataOriginal?.ToLower() is "null"
+            ? auditLogData.ModifiedJson?.Split(':').LastOrDefault()?.Split(',').First().Replace("}", "").Replace("\"", "").Replace(" ", "")
+            : dataOriginal?.Split(':').LastOrDefault()?.Split(',').First().Replace("}", "").Replace("\"", "").Replace(" ", "");
         }
      
 
@@ -103,7 +116,7 @@ public partial class AuditService(IDeepCopyService deepCopyService, IJwtService 
         {
             // Sets State.Scope for the entity type before the comparison runs; unknown types leave
             // it null.
-            switch (entityType)
+            switch (entityType?.ToLower())
             {
 
                 case "department":
@@ -230,73 +243,73 @@ public partial class AuditService(IDeepCopyService deepCopyService, IJwtService 
             UserId = auditLogData.UserId,
             UserIpAddress = auditLogData.UserIpAddress,
             Reason = auditLogData.Reason,
-            Changes = new JsonComparer().GetDifferences(auditLogData.DataOriginal, auditLogData.DataModified)
+            Changes = new JsonComparer().GetDifferences(dataOriginal, auditLogData.ModifiedJson)
 
         });
     }
 
     public async Task<PaginatedLogsResultDto<AuditRecordDto>> GetAuditLogsBySpecificFilterAsync(SpecificAuditLogFilterDto filterDto)
     {
-        FilterDefinition<AuditRecord> mongoFilter;
+        // Each criterion the caller sets is an equality; all of them must hold.
+        List<FilterDefinition<AuditRecord>> criteria = [];
+        if (!string.IsNullOrEmpty(filterDto.userId))
+            criteria.Add(Builders<AuditRecord>.Filter.Eq(u => u.UserId, filterDto.userId));
+        if (!string.IsNullOrEmpty(filterDto.recordId))
+            criteria.Add(Builders<AuditRecord>.Filter.Eq(u => u.RecordId, filterDto.recordId));
+        if (!string.IsNullOrEmpty(filterDto.entityType))
+            criteria.Add(Builders<AuditRecord>.Filter.Eq(u => u.EntityType, filterDto.entityType));
+        criteria.AddRange(DateCriteria(filterDto.actionTime, filterDto.startDate, filterDto.endDate));
 
-        switch (filterDto.Scope)
+        return await GetPageAsync(criteria, filterDto.pageNumber, filterDto.pageSize);
+    }
+
+    public async Task<PaginatedLogsResultDto<AuditRecordDto>> GetAuditLogsMatchingTextOrDateAsync(AuditLogTextOrDateSearchDTO filtertTextOrDateDto)
+    {
+        List<FilterDefinition<AuditRecord>> criteria = [];
+        // case is contains text
+        var searchText = Regex.Escape($"{filtertTextOrDateDto.searchText}");
+        // Case-insensitive substring match on record id, entity type, user id or reason; empty text
+        // matches every entry.
+        if (searchText != "")
+            criteria.Add(Builders<AuditRecord>.Filter.Regex(u => u.RecordId, new BsonRegularExpression($".*{searchText}.*", "i"))
+         | Builders<AuditRecord>.Filter.Regex(u => u.EntityType, new BsonRegularExpression($".*{searchText}.*", "i"))
+         | Builders<AuditRecord>.Filter.Regex(u => u.UserId, new BsonRegularExpression($".*{searchText}.*", "i"))
+         | Builders<AuditRecord>.Filter.Regex(u => u.Reason, new BsonRegularExpression($".*{searchText}.*", "i")));
+        criteria.AddRange(DateCriteria(filtertTextOrDateDto.actionTime, filtertTextOrDateDto.startDate, filtertTextOrDateDto.endDate));
+
+        return await GetPageAsync(criteria, filtertTextOrDateDto.pageNumber, filtertTextOrDateDto.pageSize);
+    }
+
+    /// <summary>
+    /// startDate: from it on; endDate: up to it; actionTime with endDate starts the range there,
+    /// alone it is that whole day.
+    /// </summary>
+    private static IEnumerable<FilterDefinition<AuditRecord>> DateCriteria(DateTime? actionTime, DateTime? startDate, DateTime? endDate)
+    {
+        if (startDate is not null)
+            yield return Builders<AuditRecord>.Filter.Gte(u => u.ActionTime, startDate.Value);
+        if (endDate is not null)
+            yield return Builders<AuditRecord>.Filter.Lte(u => u.ActionTime, endDate.Value);
+        if (actionTime is null)
+            yield break;
+        if (endDate is not null)
         {
-            case "User":
-
-                mongoFilter = Builders<AuditRecord>.Filter.Eq(u => u.UserId, filterDto.FilterData.UserId);
-                break;
-
-
-            case "DateRange":
-
-                // Parsed with the server culture, so the same date text can mean different days on
-                // differently configured hosts.
-                DateTime startDate = DateTime.Parse(filterDto.FilterData.StartDate, CultureInfo.CurrentCulture);
-
-                DateTime endDate = DateTime.Parse(filterDto.FilterData.EndDate, CultureInfo.CurrentCulture);
-
-                mongoFilter = Builders<AuditRecord>.Filter.Gte(u => u.ActionTime, startDate)
-                       & Builders<AuditRecord>.Filter.Lte(u => u.ActionTime, endDate);
-                break;
-
-
-            case "EntityType":
-
-                mongoFilter = Builders<AuditRecord>.Filter.Eq(u => u.EntityType, filterDto.FilterData.EntityType);
-                break;
-
-            case "Action":
-
-                // Lowercased to match the stored "create", "update" and "delete".
-                mongoFilter = Builders<AuditRecord>.Filter.Eq(u => u.ActionType, filterDto.FilterData.Action?.ToLower());
-                break;
-
-            default:
-
-
-                // Other scopes are handled by searching FilterData; State.Scope must be set before
-                // building the query.
-                State.Scope = filterDto.Scope;
-                Console.WriteLine($"filterData ==> {JsonConvert.SerializeObject(filterDto.FilterData)}");
-                // Convertir filterDto a JObject
-                JObject operationObj;
-                operationObj = ConvertToJObject(filterDto.FilterData);
-
-                Console.WriteLine($"Abastecimiento ==> {operationObj["Abastecimiento"]}");
-                // Llamar a la función para encontrar el primer valor de cualquier ranura
-                Tuple<BsonDocument, string>? mongoFilterTuple = FindFirstValueInAnySlot(operationObj["ID"], operationObj);
-
-                // No value found in FilterData ends with the not-found message and no query.
-                if (mongoFilterTuple is null) return new PaginatedLogsResultDto<AuditRecordDto>() { Message = "Datos no encontrados, intente de nuevo o intente agregando palabras clave a su búsqueda" };
-
-                mongoFilter = CreateQueryByOption(mongoFilterTuple);
-
-                break;
+            yield return Builders<AuditRecord>.Filter.Gte(u => u.ActionTime, actionTime.Value);
+            yield break;
         }
+        yield return Builders<AuditRecord>.Filter.Gte(u => u.ActionTime, actionTime.Value.Date);
+        yield return Builders<AuditRecord>.Filter.Lt(u => u.ActionTime, actionTime.Value.Date.AddDays(1));
+    }
 
-        // Cleared before querying so later calls start without a scope.
-        State.Scope = null;
-
+    /// <summary>
+    /// One page of the entries that meet every criterion, newest first; no criterion is every
+    /// entry.
+    /// </summary>
+    private async Task<PaginatedLogsResultDto<AuditRecordDto>> GetPageAsync(List<FilterDefinition<AuditRecord>> criteria, int pageNumber, int pageSize)
+    {
+        FilterDefinition<AuditRecord> mongoFilter = criteria.Count == 0
+            ? Builders<AuditRecord>.Filter.Empty
+            : Builders<AuditRecord>.Filter.And(criteria);
 
         try
         {
@@ -308,20 +321,20 @@ public partial class AuditService(IDeepCopyService deepCopyService, IJwtService 
 
 
             var matchingRecords = await AuditLogRepository.GetPaginatedAsync(
-                filterDto.PaginationFilterDto.Page,
-                filterDto.PaginationFilterDto.RecordsPerPage,
+                pageNumber,
+                pageSize,
                 mongoFilter,
                 Builders<AuditRecord>.Sort.Descending((x) => x.ActionTime));
 
             if (!matchingRecords.Any()) return new PaginatedLogsResultDto<AuditRecordDto>() { Message = "Datos no encontrados, intente de nuevo o intente agregando palabras clave a su búsqueda" };
 
-            return new PaginatedLogsResultDto<AuditRecordDto>(matchingRecords.Select(r => r.ToDto()))
-
+            return new PaginatedLogsResultDto<AuditRecordDto>
             {
-                RecordsPerPage = filterDto.PaginationFilterDto.RecordsPerPage,
+                Records = matchingRecords.Select(r => r.ToDto()).ToList(),
+                PageSize = pageSize,
                 TotalRecords = totalRecords,
-                Page = filterDto.PaginationFilterDto.Page,
-                TotalPages = (totalRecords + filterDto.PaginationFilterDto.RecordsPerPage - 1) / filterDto.PaginationFilterDto.RecordsPerPage
+                CurrentPage = pageNumber,
+                TotalPages = (int)((totalRecords + pageSize - 1) / pageSize)
             };
         }
         catch (Exception e)
@@ -331,50 +344,6 @@ public partial class AuditService(IDeepCopyService deepCopyService, IJwtService 
         }
 
         // Query errors are logged and reported as not found, not rethrown.
-        return new PaginatedLogsResultDto<AuditRecordDto>() { Message = "Datos no encontrados, intente de nuevo o intente agregando palabras clave a su búsqueda" }; ;
-    }
-
-    public async Task<PaginatedLogsResultDto<AuditRecordDto>> GetAuditLogsMatchingTextOrDateAsync(AuditLogTextOrDateSearchDTO filtertTextOrDateDto)
-    {
-        // case is contains text
-        var searchText = Regex.Escape($"{filtertTextOrDateDto.RecordId}");
-        // Case-insensitive substring match on record id or entity type; empty text matches every
-        // entry.
-        FilterDefinition<AuditRecord> mongoFilter = Builders<AuditRecord>.Filter.Regex(u => u.RecordId, new BsonRegularExpression($".*{searchText}.*", "i"))
-         | Builders<AuditRecord>.Filter.Regex(u => u.EntityType, new BsonRegularExpression($".*{searchText}.*", "i"));
-
-
-        try
-        {
-            var totalRecords = await AuditLogRepository.Collection
-            .Find(mongoFilter)
-            .CountDocumentsAsync();
-
-
-            var matchingRecords = await AuditLogRepository.GetPaginatedAsync(
-                filtertTextOrDateDto.PaginationFilterDto.Page,
-                filtertTextOrDateDto.PaginationFilterDto.RecordsPerPage,
-                mongoFilter,
-                Builders<AuditRecord>.Sort.Descending((x) => x.ActionTime));
-
-            if (!matchingRecords.Any()) return new PaginatedLogsResultDto<AuditRecordDto>() { Message = "Datos no encontrados, intente de nuevo o intente agregando palabras clave a su búsqueda" };
-
-            return new PaginatedLogsResultDto<AuditRecordDto>(matchingRecords.Select(r => r.ToDto()))
-
-            {
-                RecordsPerPage = filtertTextOrDateDto.PaginationFilterDto.RecordsPerPage,
-                TotalRecords = totalRecords,
-                Page = filtertTextOrDateDto.PaginationFilterDto.Page,
-                TotalPages = (totalRecords + filtertTextOrDateDto.PaginationFilterDto.RecordsPerPage - 1) / filtertTextOrDateDto.PaginationFilterDto.RecordsPerPage
-            };
-        }
-        catch (Exception e)
-        {
-
-            logger.LogError("[{Timestamp}] {Message}", DateTime.Now, e.Message);
-            logger.LogError(e, e.Message);
-        }
-
         return new PaginatedLogsResultDto<AuditRecordDto>() { Message = "Datos no encontrados, intente de nuevo o intente agregando palabras clave a su búsqueda" }; ;
     }
 }

@@ -56,12 +56,13 @@ public class JsonComparer
             ))
                 continue;
 
-            // Si encontramos una diferencia, agregamos ese cambio
+            // Si encontramos una diferencia, agregamos ese cambio; arrays and objects are stored as
+            // cleaned JSON, strings and numbers as their own text.
             differences.Add(new AuditRecord.Change
             {
                 Field = fieldPath,
-                OldValue = Helpers.TryParseToBsonArrayString(difference.Value1AsString),
-                NewValue = Helpers.TryParseToBsonArrayString(difference.Value2AsString)
+                OldValue = Helpers.TryParseToBsonArrayString(difference.Value1AsString) ?? difference.Value1AsString,
+                NewValue = Helpers.TryParseToBsonArrayString(difference.Value2AsString) ?? difference.Value2AsString
             });
         }
 

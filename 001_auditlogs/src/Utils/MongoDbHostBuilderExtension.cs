@@ -10,18 +10,17 @@ namespace audit_logs.Utils;
 public static class MongoDbHostBuilderExtension
 {
     /// <summary>
-    /// Registers the audit repository as a singleton and the camelCase convention when services are
-    /// configured.
+    /// Registers the database, the audit repository as a singleton and the camelCase convention
+    /// when services are configured.
     /// </summary>
     public static IHostBuilder UseMongo(this IHostBuilder hostBuilder)
     {
             
         hostBuilder.ConfigureServices((hostContext, services) =>
         {
-            // Builds a throwaway provider just to read the settings; the value is not used
-            // afterwards.
-            var dbSettings = services.BuildServiceProvider()
-                .GetRequiredService<IOptions<MongoDbSettingsAudit>>();
+            // Registered as a singleton, so one client and database handle serve the whole app;
+            // built when first needed, after the settings are bound.
+            services.AddSingleton(provider => GetMongoDB(provider.GetService<IOptions<MongoDbSettingsAudit>>()));
             services
                 .AddSingleton<IAuditRecordRepository, AuditRecordRepository>();
 
@@ -39,7 +38,7 @@ public static class MongoDbHostBuilderExtension
 
         // Each call creates a new MongoClient; callers should keep the returned database rather
         // than call this per request.
-        var client = new MongoClient(dbSettings?.Value.StringConnection);
+        var client = new MongoClient(dbSettings?.Value.ConnectionString);
         return client.GetDatabase(dbSettings?.Value.DatabaseName);
     }
 

@@ -1,6 +1,7 @@
 namespace audit_logs.Models
 {
     /// <summary>
+    /// One audit entry as returned to callers, with its changes listed field by field.
     /// Flat form for output: Id as a string and change values unwrapped from BSON.
     /// </summary>
     public class AuditRecordDto
@@ -12,11 +13,14 @@ namespace audit_logs.Models
         public string ActionType { get; set; }
         public DateTime ActionTime { get; set; }
         public List<ChangeDto> Changes { get; set; }
-        public string Reason { get; set; }
-        public string UserIpAddress { get; set; }
+        public string? Reason { get; set; }
+        public string? UserIpAddress { get; set; }
     }
 
 
+    /// <summary>
+    /// A single changed field, holding its old and new values and a type label.
+    /// </summary>
     public class ChangeDto
     {
         public string Field { get; set; }

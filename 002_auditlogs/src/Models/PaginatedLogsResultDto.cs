@@ -6,6 +6,7 @@ namespace audit_logs.Models
     /// <summary>
     /// One page of query results, with the totals needed to render paging controls for any record
     /// type.
+    /// One page of results with the totals needed to page through them.
     /// </summary>
     public class PaginatedLogsResultDto<T>
     {
@@ -13,6 +14,10 @@ namespace audit_logs.Models
         public int PageSize { get; set; }
         public long TotalRecords { get; set; }
         public int TotalPages { get; set; }
-        public IEnumerable<T> Records { get; set; } = null!;
+        public IEnumerable<T> Records { get; set; } = [];
+        /// <summary>
+        /// Set when nothing was found, for the caller to show.
+        /// </summary>
+        public string? Message { get; set; }
     }
 }

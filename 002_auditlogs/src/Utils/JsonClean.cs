@@ -5,8 +5,14 @@ namespace audit_logs.Utils
     public static class JsonClean
     {
         /// <summary>
-        /// Removes null-valued properties at every depth and edits the object in place; the same
-        /// instance is returned.
+        /// The type markers dropped at every depth; Comparer omits the same keys.
+        /// </summary>
+        public static readonly string[] KeysToOmit = ["_t", "_v"];
+
+        /// <summary>
+        /// Limpia propiedades específicas (_t, _v) de un JObject.
+        /// Removes those keys and null-valued properties at every depth and edits the object in
+        /// place; the same instance is returned.
         /// </summary>
         public static JObject CleanJObject(JObject obj)
         {
@@ -16,6 +22,13 @@ namespace audit_logs.Utils
 
             foreach (var property in obj.Properties())
             {
+                // Matched case-insensitively, so "_T" and "_V" are dropped too.
+                if (KeysToOmit.Contains(property.Name.ToLower()))
+                {
+                    propertiesToRemove.Add(property.Name);
+                    continue;
+                }
+
                 // Dependiendo del tipo de la propiedad
                 switch (property.Value.Type)
                 {
@@ -45,6 +58,9 @@ namespace audit_logs.Utils
             return obj;
         }
 
+        /// <summary>
+        /// Limpia un JArray aplicando CleanJObject en objetos internos.
+        /// </summary>
         public static JArray CleanJArray(JArray array)
         {
             // Walks backwards so removing a null element doesn't shift the indexes still to be

@@ -5,6 +5,8 @@ namespace audit.Model;
 /// <summary>
 /// One audit entry: which record of which entity type was created, updated or deleted, by whom,
 /// when, from which address and why.
+/// One stored audit entry: which record of which entity changed, who changed it, when, why,
+/// from which address, and the field-level differences.
 /// </summary>
 public class AuditRecord
 {
@@ -45,6 +47,7 @@ public class AuditRecord
 
         /// <summary>
         /// Kept as BsonValue so a changed field can hold a string, number, document or array.
+        /// Kept as BsonValue so a value of any BSON type can be stored without a fixed C# type.
         /// </summary>
         [BsonElement("old_value")]
         public BsonValue OldValue { get; set; }  // Valor antiguo
@@ -58,11 +61,15 @@ public class AuditRecord
         [BsonElement("value_type")]
         public string? ValueType { get; set; }  // "reference", "simple" o "array"
 
+        /// <summary>
+        /// Unwraps common BSON scalars into plain .NET values so they serialize cleanly; dates
+        /// become UTC, and any other type is returned still wrapped.
+        /// </summary>
         // Método para procesar manualmente la conversión
         public static object ConvertBsonValue(BsonValue bsonValue)
         {       
               // Turns BSON into plain .NET values, recursing into arrays and documents; other
-              // scalars come back as the original BsonValue.
+              // types come back as the original BsonValue.
               if (bsonValue.IsString)  // Si es una cadena
                     return bsonValue.AsString;
 
@@ -73,7 +80,15 @@ public class AuditRecord
                     return bsonValue.AsBsonDocument.ToDictionary(k => k.Name, v => ConvertBsonValue(v.Value));
 
                 // Si no es ninguno de los anteriores, devolver el valor original
-                return bsonValue;
+                return bsonValue switch
+                {
+                    BsonInt32 bsonInt32 => bsonInt32.Value,
+                    BsonInt64 bsonInt64 => bsonInt64.Value,
+                    BsonDouble bsonDouble => bsonDouble.Value,
+                    BsonBoolean bsonBoolean => bsonBoolean.Value,
+                    BsonDateTime bsonDateTime => bsonDateTime.ToUniversalTime(),
+                    _ => bsonValue
+                };
         }
     }
 

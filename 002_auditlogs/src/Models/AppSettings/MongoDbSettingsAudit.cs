@@ -3,7 +3,8 @@ using System.Security.AccessControl;
 namespace audit_logs.Models.AppSettings
 {
     /// <summary>
-    /// Connection settings that are bound from the "MongoDbSettings" configuration section.
+    /// Connection details for the database that stores audit entries.
+    /// Connection settings that are bound from the "MongoDbAudit" configuration section.
     /// </summary>
     public class MongoDbSettingsAudit
     {

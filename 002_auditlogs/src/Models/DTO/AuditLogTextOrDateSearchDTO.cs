@@ -3,6 +3,7 @@ using System;
 namespace audit_logs.Models.DTO
 {
     /// <summary>
+    /// Search by free text or by an exact time or a date range, one page at a time.
     /// Paged search that matches free text, a single action date, or a start and end range.
     /// </summary>
     public class AuditLogTextOrDateSearchDTO

@@ -5,6 +5,7 @@ namespace audit_logs.Models.DTO
     /// <summary>
     /// Paged search that narrows results by user, record, entity type, and date, with each filter
     /// being optional.
+    /// Each filter left null is a criterion the caller does not set.
     /// </summary>
     public class SpecificAuditLogFilterDto
     {

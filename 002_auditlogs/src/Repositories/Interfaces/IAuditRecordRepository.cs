@@ -22,9 +22,13 @@ namespace audit_logs.Repositories.Interfaces
         Task<long> InsertBatch(IEnumerable<AuditRecord> auditRecords);
         /// <summary>
         /// This returns every audit record that is linked to a single origin id.
+        /// Returns the audit records tied to the given origin id.
         /// </summary>
         Task<List<AuditRecord>> FindAllFromOrigin(ObjectId originId);
         Task<List<AuditRecord>> GetAllAuditRecordsAsync();
+        /// <summary>
+        /// Page arguments are a page number and a page size.
+        /// </summary>
         Task<List<AuditRecord>> GetPaginatedAsync(int pageNumber, int pageSize);
         Task<long> CountDocumentsAsync();
     }

@@ -7,6 +7,7 @@ namespace audit_logs.Repositories.Interfaces
 {
     /// <summary>
     /// Generic data access over a single MongoDB collection that is keyed by ObjectId.
+    /// Generic document access over a single collection.
     /// </summary>
     public interface IMongoRepository<T>
     {
@@ -23,11 +24,13 @@ namespace audit_logs.Repositories.Interfaces
         /// <summary>
         /// A null filter or a null sort is allowed, and in that case no filtering or ordering is
         /// requested.
+        /// Filter and sort default to null when the caller leaves them out.
         /// </summary>
         Task<IEnumerable<T>> GetPaginatedAsync(int pageNumber, int pageSize, FilterDefinition<T>? filter = null, SortDefinition<T>? sort = null);
 
         /// <summary>
         /// When the filter is null, every document in the collection is counted.
+        /// The filter defaults to null when omitted.
         /// </summary>
         Task<long> CountDocumentsAsync(FilterDefinition<T>? filter = null);
     }

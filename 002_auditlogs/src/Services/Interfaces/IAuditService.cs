@@ -15,8 +15,9 @@ namespace audit_logs.Services.Interfaces
         /// <summary>
         /// This records the calling user, the states before and after a change, and an optional
         /// reason.
+        /// Builds an entry from the signed-in user and the data before and after the change.
         /// </summary>
-        Task CreateAuditLogAsync(ClaimsPrincipal user, object dataOriginal, object dataModified, string? reason = null);
+        Task CreateAuditLogAsync(ClaimsPrincipal user, object? dataOriginal, object? dataModified, string? reason = null);
         Task CreateAuditLogAsync(AuditLogData auditLogData);
         Task<PaginatedLogsResultDto<AuditRecordDto>> GetAuditLogsBySpecificFilterAsync(SpecificAuditLogFilterDto filterDto);
         Task<PaginatedLogsResultDto<AuditRecordDto>> GetAuditLogsMatchingTextOrDateAsync(AuditLogTextOrDateSearchDTO filtertTextOrDateDto);
@@ -24,7 +25,13 @@ namespace audit_logs.Services.Interfaces
         /// <summary>
         /// Attention!! This can be a bit slow if large objects are deep copied!
         /// Make sure this is only used for loggin purposes.
+        /// Copies the source so its state can be kept before it is changed.
         /// </summary>
         Task<T> DeepCopyAsync<T>(T source); 
+
+        /// <summary>
+        /// Copies the source by going through JSON.
+        /// </summary>
+        Task<T> JsonDeepCopyAsync<T>(T source);
     }
 }

@@ -10,6 +10,7 @@ namespace audit_logs.Services.Interfaces
         /// <summary>
         /// Attention!! This can be a bit slow if large objects are deep copied!
         /// Make sure this is only used for loggin purposes.
+        /// Returns a copy of the source object.
         /// </summary>
         Task<T> DeepCopyAsync<T>(T source);
     }

@@ -8,8 +8,8 @@ namespace audit.Repositories
 {
     /// <summary>
     /// Base for Mongo-backed repositories; subclasses name their collection through
-    /// GetCollectionName, and _collection must be assigned before any method here runs, since every
-    /// call goes through it.
+    /// GetCollectionName, and the constructor assigns _collection from it, since every call goes
+    /// through it.
     /// </summary>
     public abstract class MongoRepository<T> : IMongoRepository<T>
     {
@@ -17,6 +17,12 @@ namespace audit.Repositories
         protected readonly IMongoDatabase _db;
         // aqui tengo la conexión a la colección de la base de datos
         protected IMongoCollection<T> _collection;
+
+        protected MongoRepository(IMongoDatabase db)
+        {
+            _db = db;
+            _collection = db.GetCollection<T>(GetCollectionName());
+        }
 
         public abstract string GetCollectionName();
 
@@ -27,6 +33,9 @@ namespace audit.Repositories
             set { _collection = value; }
         }
 
+        /// <summary>
+        /// Default creates no indexes; override to add them.
+        /// </summary>
         public virtual Task CreateIndexes()
         {
             return Task.CompletedTask;
@@ -47,9 +56,9 @@ namespace audit.Repositories
         // actualizar (este update sirve para un solo registro)
         public async Task UpdateOneAsync(ObjectId id, T obj)
         {
-            // The filter reads the Id property by reflection, so T must expose a property called
-            // exactly "Id" holding an ObjectId, or the cast or lookup fails.
-            await _collection.FindOneAndReplaceAsync<T>(filter: u => (ObjectId)u.GetType().GetProperty("Id").GetValue(u, null) == id, replacement: obj);
+            // Matches the "Id" member, so T must expose one mapped to the document id.
+            await _collection
+                .ReplaceOneAsync(Builders<T>.Filter.Eq("Id", id), obj);
         }
 
         // actualizar (este update sirve para varios registros y requiere del ObjetId completo)
@@ -63,22 +72,30 @@ namespace audit.Repositories
         }
 
         // eliminar por ObjectId
+        /// <summary>
+        /// Matches the "Id" member, so T must expose one mapped to the document id.
+        /// </summary>
         public async Task<T> DeleteAsync(ObjectId id)
         {
             // Returns the deleted document, or the default of T when nothing matched.
-            return await _collection.FindOneAndDeleteAsync<T>(filter: a => (ObjectId)a.GetType().GetProperty("Id").GetValue(a, null) == id);
+            return await _collection.FindOneAndDeleteAsync(Builders<T>.Filter.Eq("Id", id));
 
         }
 
+        /// <summary>
+        /// Matches "_id" against a string, so documents whose id is an ObjectId are never found by this
+        /// overload.
+        /// </summary>
         protected async Task<T> DeleteAsync(string id)
         {
-            // This overload only works when T's Id property is a string.
-            return await _collection.FindOneAndDeleteAsync<T>(filter: a => ((string)a.GetType().GetProperty("Id").GetValue(a, null)).ToString() == id);
-
+            return await _collection.FindOneAndDeleteAsync(Builders<T>.Filter.Eq("_id", id));
         }
 
 
-        public async Task<IEnumerable<T>> GetPaginatedAsync(int pageNumber, int pageSize, FilterDefinition<T> filter = null, SortDefinition<T> sort = null)
+        /// <summary>
+        /// pageNumber is 1-based: page 3 with size 20 skips 40 and returns up to 20.
+        /// </summary>
+        public async Task<IEnumerable<T>> GetPaginatedAsync(int pageNumber, int pageSize, FilterDefinition<T>? filter = null, SortDefinition<T>? sort = null)
         {
             // A null filter means the whole collection.
             FilterDefinition<T> filterPagination = filter ?? Builders<T>.Filter.Empty;
@@ -95,7 +112,7 @@ namespace audit.Repositories
                 .ToListAsync();
         }
 
-        public async Task<long> CountDocumentsAsync(FilterDefinition<T> filter = null)
+        public async Task<long> CountDocumentsAsync(FilterDefinition<T>? filter = null)
         {
             if (filter == null)
             {
