@@ -25,16 +25,17 @@ public class AuditRecordRepository(IMongoDatabase db, ILogger<AuditRecordReposit
     }
  
     /// <summary>
-    /// Deletes audit records in the MongoDB collection that are older than the specified date.
+    /// Deletes audit records in the MongoDB collection that are older than or equal to the specified date.
     /// </summary>
-    /// <param name="date">The date to compare against. Records older than this date will be deleted.</param>
+    /// <param name="date">The date to compare against. Records older than or equal to this date will be deleted.</param>
     /// <returns>A task representing the asynchronous operation.</returns>
     public async Task DeleteBeforeDate(DateTime date)
     {
-        // Strictly earlier: entries exactly at date are kept.
-        await Collection.DeleteManyAsync(
-            Builders<AuditRecord>.Filter.Lt(x => x.ActionTime, date)
-        );
+        // Create a filter to find records where ActionTime is less than or equal to the specified date
+        var filter = Builders<AuditRecord>.Filter.Lte(r => r.ActionTime, date);
+
+        // Delete all records that match the filter
+        await Collection.DeleteManyAsync(filter);
     }
 
     /// <summary>
@@ -48,7 +49,9 @@ public class AuditRecordRepository(IMongoDatabase db, ILogger<AuditRecordReposit
         {
             // Materialized once so the inserted list and returned count match.
             var enumerable = auditRecords.ToList();
+            // Insert the provided audit records into the collection
             await Collection.InsertManyAsync(enumerable);
+            // Return the count of inserted records
             return enumerable.Count;
         }
         catch (Exception e)
@@ -66,7 +69,11 @@ public class AuditRecordRepository(IMongoDatabase db, ILogger<AuditRecordReposit
     /// <returns>A task representing the asynchronous operation, with a list of audit records.</returns>
     public async Task<List<AuditRecord>> FindAllFromOrigin(ObjectId originId)
     {
-        return await Collection.Find(x => x.RecordId == originId.ToString()).ToListAsync(); 
+        var filter = Builders<AuditRecord>.Filter.Eq(x => x.RecordId, originId.ToString());
+
+        var result = await Collection.Find(filter).ToListAsync();
+
+        return result;
     }
 
     /// <summary>
@@ -76,7 +83,10 @@ public class AuditRecordRepository(IMongoDatabase db, ILogger<AuditRecordReposit
     /// <returns>A task representing the asynchronous operation, with the found AuditRecord or null if not found.</returns>
     public async Task<AuditRecord> FindRecordByIdAsync(ObjectId id)
     {
-        return await Collection.Find(x => x.Id == id).FirstOrDefaultAsync();
+        // Create a filter to find the record by its ObjectId
+        var filter = Builders<AuditRecord>.Filter.Eq(r => r.Id, id);
+        // Find and return the first matching record
+        return await Collection.Find(filter).FirstOrDefaultAsync();
     }
 
     /// <summary>
@@ -85,6 +95,7 @@ public class AuditRecordRepository(IMongoDatabase db, ILogger<AuditRecordReposit
     /// <returns>A task representing the asynchronous operation, with a list of all audit records.</returns>
     public async Task<List<AuditRecord>> GetAllAuditRecordsAsync()
     {
+        // Use an empty filter to fetch all records from the collection
         return await Collection.Find(Builders<AuditRecord>.Filter.Empty)
             .SortByDescending(u => u.ActionTime)
             .ToListAsync();

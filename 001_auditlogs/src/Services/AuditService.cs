@@ -63,7 +63,7 @@ public partial class AuditService(IDeepCopyService deepCopyService, IHttpContext
             RecordId = entity?.GetType().GetProperty("Id")?.GetValue(entity, null)?.ToString(),
             UserId = userId,
             UserIpAddress = ipAddress,
-            OriginalJson = Utils.JsonConverter.ConvertObjectToJson(dataOriginal),
+            OriginalJson = dataOriginal,
             ModifiedJson = Utils.JsonConverter.ConvertObjectToJson(dataModified),
             Reason = reason
         };
@@ -88,6 +88,7 @@ public partial class AuditService(IDeepCopyService deepCopyService, IHttpContext
             : dataOriginal.ToLower().Split(':').First().Split('.').Last()[..^1]);
 
         // Generar tu auditoría y guardarla en MongoDB
+        // Id is left at its default so the driver assigns a new ObjectId on insert.
         AuditRecord auditRecord = new()
         {
             ActionTime = auditLogData.ActionTime == default ? DateTime.UtcNow : auditLogData.ActionTime,
@@ -242,8 +243,8 @@ public partial class AuditService(IDeepCopyService deepCopyService, IHttpContext
             RecordId = auditRecord.RecordId,
             UserId = auditLogData.UserId,
             UserIpAddress = auditLogData.UserIpAddress,
+            Changes = new JsonComparer().GetDifferences(auditLogData.OriginalJson, auditLogData.ModifiedJson),
             Reason = auditLogData.Reason,
-            Changes = new JsonComparer().GetDifferences(dataOriginal, auditLogData.ModifiedJson)
 
         });
     }
@@ -268,13 +269,15 @@ public partial class AuditService(IDeepCopyService deepCopyService, IHttpContext
         List<FilterDefinition<AuditRecord>> criteria = [];
         // case is contains text
         var searchText = Regex.Escape($"{filtertTextOrDateDto.searchText}");
-        // Case-insensitive substring match on record id, entity type, user id or reason; empty text
-        // matches every entry.
+        // Case-insensitive substring match on record id or entity type; empty text matches every
+        // entry.
+        FilterDefinition<AuditRecord> mongoFilter = Builders<AuditRecord>.Filter.Regex(u => u.RecordId, new BsonRegularExpression($".*{searchText}.*", "i"))
+         | Builders<AuditRecord>.Filter.Regex(u => u.EntityType, new BsonRegularExpression($".*{searchText}.*", "i"));
+        // or on user id or reason.
+        mongoFilter |= Builders<AuditRecord>.Filter.Regex(u => u.UserId, new BsonRegularExpression($".*{searchText}.*", "i"))
+         | Builders<AuditRecord>.Filter.Regex(u => u.Reason, new BsonRegularExpression($".*{searchText}.*", "i"));
         if (searchText != "")
-            criteria.Add(Builders<AuditRecord>.Filter.Regex(u => u.RecordId, new BsonRegularExpression($".*{searchText}.*", "i"))
-         | Builders<AuditRecord>.Filter.Regex(u => u.EntityType, new BsonRegularExpression($".*{searchText}.*", "i"))
-         | Builders<AuditRecord>.Filter.Regex(u => u.UserId, new BsonRegularExpression($".*{searchText}.*", "i"))
-         | Builders<AuditRecord>.Filter.Regex(u => u.Reason, new BsonRegularExpression($".*{searchText}.*", "i")));
+            criteria.Add(mongoFilter);
         criteria.AddRange(DateCriteria(filtertTextOrDateDto.actionTime, filtertTextOrDateDto.startDate, filtertTextOrDateDto.endDate));
 
         return await GetPageAsync(criteria, filtertTextOrDateDto.pageNumber, filtertTextOrDateDto.pageSize);
@@ -307,7 +310,8 @@ public partial class AuditService(IDeepCopyService deepCopyService, IHttpContext
     /// </summary>
     private async Task<PaginatedLogsResultDto<AuditRecordDto>> GetPageAsync(List<FilterDefinition<AuditRecord>> criteria, int pageNumber, int pageSize)
     {
-        FilterDefinition<AuditRecord> mongoFilter = criteria.Count == 0
+        FilterDefinition<AuditRecord> mongoFilter;
+        mongoFilter = criteria.Count == 0
             ? Builders<AuditRecord>.Filter.Empty
             : Builders<AuditRecord>.Filter.And(criteria);
 
@@ -328,9 +332,9 @@ public partial class AuditService(IDeepCopyService deepCopyService, IHttpContext
 
             if (!matchingRecords.Any()) return new PaginatedLogsResultDto<AuditRecordDto>() { Message = "Datos no encontrados, intente de nuevo o intente agregando palabras clave a su búsqueda" };
 
-            return new PaginatedLogsResultDto<AuditRecordDto>
+            return new PaginatedLogsResultDto<AuditRecordDto>(matchingRecords.Select(r => r.ToDto()))
+
             {
-                Records = matchingRecords.Select(r => r.ToDto()).ToList(),
                 PageSize = pageSize,
                 TotalRecords = totalRecords,
                 CurrentPage = pageNumber,

@@ -56,8 +56,8 @@ public class JsonComparer
             ))
                 continue;
 
-            // Si encontramos una diferencia, agregamos ese cambio; arrays and objects are stored as
-            // cleaned JSON, strings and numbers as their own text.
+            // Si encontramos una diferencia, agregamos ese cambio
+            // Arrays and objects are stored as cleaned JSON, strings and numbers as their own text.
             differences.Add(new AuditRecord.Change
             {
                 Field = fieldPath,

@@ -10,17 +10,22 @@ namespace audit_logs.Utils;
 public static class MongoDbHostBuilderExtension
 {
     /// <summary>
-    /// Registers the database, the audit repository as a singleton and the camelCase convention
-    /// when services are configured.
+    /// Registers the audit repository as a singleton and the camelCase convention when services are
+    /// configured.
+    /// The database is registered too, built from the settings when first needed.
     /// </summary>
     public static IHostBuilder UseMongo(this IHostBuilder hostBuilder)
     {
+        // Registered as a singleton, so one client and database handle serve the whole app.
+        hostBuilder.ConfigureServices((ctx, serviceBuilder) => 
+            serviceBuilder.AddSingleton(provider => GetMongoDB(provider.GetService<IOptions<MongoDbSettingsAudit>>())));
             
         hostBuilder.ConfigureServices((hostContext, services) =>
         {
-            // Registered as a singleton, so one client and database handle serve the whole app;
-            // built when first needed, after the settings are bound.
-            services.AddSingleton(provider => GetMongoDB(provider.GetService<IOptions<MongoDbSettingsAudit>>()));
+            // Builds a throwaway provider just to read the settings; the value is not used
+            // afterwards.
+            var dbSettings = services.BuildServiceProvider()
+                .GetRequiredService<IOptions<MongoDbSettingsAudit>>();
             services
                 .AddSingleton<IAuditRecordRepository, AuditRecordRepository>();
 

@@ -10,7 +10,7 @@ namespace audit_logs.Models
         public string RecordId { get; set; }
         public string UserId { get; set; }
         public string ActionType { get; set; }
-        public string? Reason { get; set; }
+        public string Reason { get; set; }
         public DateTime ActionTime { get; set; }
         /// <summary>
         /// The value before the change may be any object, while the value after is already a string.

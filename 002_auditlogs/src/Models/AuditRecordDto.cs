@@ -13,7 +13,7 @@ namespace audit_logs.Models
         public string ActionType { get; set; }
         public DateTime ActionTime { get; set; }
         public List<ChangeDto> Changes { get; set; }
-        public string? Reason { get; set; }
+        public string Reason { get; set; }
         public string? UserIpAddress { get; set; }
     }
 

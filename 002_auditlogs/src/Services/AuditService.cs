@@ -11,8 +11,8 @@ using Microsoft.Extensions.Logging.Abstractions;
 namespace audit_logs.Services
 {
     /// <summary>
-    /// Builds audit records from before and after snapshots and runs searches over the
-    /// repository's collection.
+    /// Builds audit records from before and after snapshots and passes searches on to the
+    /// repository.
     /// </summary>
     public partial class AuditService : IAuditService
     {

@@ -1,6 +1,7 @@
 using audit.Model;
 using audit_logs.Models;
 using audit_logs.Models.DTO;
+using audit_logs.Repositories;
 using audit_logs.Services;
 using NUnit.Framework;
 using System;
@@ -10,6 +11,10 @@ using System.Threading.Tasks;
 
 namespace audit_test.Repository
 {
+    /// <summary>
+    /// Lives in the audit_test.Repository namespace, so the SetUpFixture classes there run their
+    /// one-time hooks around it.
+    /// </summary>
     public class AuditServiceFilterTests
     {
         private AuditService _service;
@@ -17,12 +22,13 @@ namespace audit_test.Repository
         [SetUp]
         public void Setup()
         {
-            // Clear the audit_records collection
-            IntegrationDb.Database.DropCollectionAsync("audit_records").Wait();
+            // Clear the repository's collection
+            var repository = new AuditRecordRepository(IntegrationDb.Database);
+            IntegrationDb.Database.DropCollectionAsync(repository.GetCollectionName()).Wait();
 
             // The service is built after the drop, so every test starts from an empty collection
             // with a fresh service instance.
-            _service = new AuditService(IntegrationDb.Database);
+            _service = new AuditService(repository);
         }
 
         #region GetAuditLogsAsync Method tests
@@ -119,7 +125,7 @@ namespace audit_test.Repository
             {
                 pageNumber = 1,
                 pageSize = 10,
-                userId = "User123"
+                recordId = "Record123"
             };
 
             // Act
@@ -286,10 +292,31 @@ namespace audit_test.Repository
             Assert.That(result.EntityType, Is.EqualTo("User"), "The EntityType should match the filter.");
         }
 
+        /// <summary>
+        /// An action time alone is that whole day; with an end date it starts the range.
+        /// </summary>
+        [Test]
+        public async Task GetAuditLogsAsync_FilterByActionTime_ReturnsThatDayOrRange()
+        {
+            var day = new DateTime(2024, 6, 10, 0, 0, 0, DateTimeKind.Utc);
+            foreach (var (recordId, time) in new[] { ("before", day.AddHours(-1)), ("morning", day.AddHours(8)), ("night", day.AddHours(23)), ("next", day.AddHours(25)) })
+                await _service.AuditLogRepository.InsertOneAsync(new AuditRecord { RecordId = recordId, ActionTime = time });
+
+            var thatDay = await _service.GetAuditLogsBySpecificFilterAsync(new SpecificAuditLogFilterDto { actionTime = day.AddHours(12) });
+            var range = await _service.GetAuditLogsBySpecificFilterAsync(new SpecificAuditLogFilterDto { actionTime = day.AddHours(12), endDate = day.AddHours(30) });
+
+            Assert.That(thatDay.Records.Select(r => r.RecordId), Is.EqualTo(new[] { "night", "morning" }));
+            Assert.That(range.Records.Select(r => r.RecordId), Is.EqualTo(new[] { "next", "night" }));
+        }
+
         #endregion
 
         #region GetAuditLogsMatchingTextAsync Tests
 
+        /// <summary>
+        /// Text search and date filtering are covered separately here and combined in the
+        /// FilterbyTextAndDate fixture.
+        /// </summary>
         [Test]
         public async Task GetAuditLogsMatchingTextAsync_WithSearchText_ReturnsMatchingRecords()
         {
@@ -308,7 +335,7 @@ namespace audit_test.Repository
             {
                 pageNumber = 1,
                 pageSize = 10,
-                searchText = "User123"
+                searchText = "user123"
             };
 
             // Records in these text-search tests leave Changes unset. Any mapping of results must
@@ -318,6 +345,9 @@ namespace audit_test.Repository
             Assert.That(result.Records.Count(), Is.EqualTo(1));
         }
 
+        /// <summary>
+        /// Expects an absent search text to act as no filter rather than to match nothing.
+        /// </summary>
         [Test]
         public async Task GetAuditLogsMatchingTextAsync_WithoutSearchText_ReturnsAllRecords()
         {
@@ -432,6 +462,7 @@ namespace audit_test.Repository
             var result = await _service.GetAuditLogsMatchingTextOrDateAsync(searchDto);
 
             Assert.That(result.Records.Count(), Is.EqualTo(0));
+            Assert.That(result.Message, Is.Not.Empty, "Nothing found gives the message.");
         }
 
         #endregion

@@ -5,27 +5,45 @@ using System.Security.Claims;
 using audit_logs.Services;
 using audit_logs.Models.DTO;
 using MongoDB.Bson;
+using audit_logs.Extensions;
+using audit_logs.Repositories;
+using audit_logs.Services.Interfaces;
+using audit_logs.Utils;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging.Abstractions;
+using Newtonsoft.Json.Linq;
+using System.Net;
 
 namespace audit_test.Repository;
 
 /// <summary>
 /// Integration tests that run AuditService against the Mongo2Go instance started once by
 /// IntegrationDb, so every test talks to a real database rather than a mock.
+/// Same namespace as IntegrationDb and IntegrationDbReal, so both one-time setups wrap these
+/// tests.
 /// </summary>
 public class AuditServiceIntegrationTests
 {
     private AuditService _service;
+    private AuditRecordRepository _repository;
 
+    /// <summary>
+    /// Order affects only test methods; on a SetUp method it has no effect on when it runs.
+    /// </summary>
     [SetUp]
     [Order(1)]
     public void Setup()
     {
+        _repository = new AuditRecordRepository(IntegrationDb.Database);
         // Dropping the collection before each test is what lets the count assertions expect exact
         // totals; without it, records left by earlier tests would inflate every count.
-        IntegrationDb.Database.DropCollectionAsync("audit_records").Wait();
+        IntegrationDb.Database.DropCollectionAsync(_repository.GetCollectionName()).Wait();
         // A new service per test keeps no state between tests; it shares only the static database
         // handle.
-        _service = new AuditService(IntegrationDb.Database);
+        _service = new AuditService(_repository);
     }
 
     [Test]
@@ -122,6 +140,8 @@ public class AuditServiceIntegrationTests
     /// <summary>
     /// The ClaimsPrincipal built here is never passed to the service; this overload takes
     /// everything it needs from AuditLogData.
+    /// It keeps what the caller set and compares the two snapshots field by field, nested fields as
+    /// dotted paths.
     /// </summary>
     [Test]
     public async Task DetectChangesAsync_DetectsAndRecordsChanges()
@@ -147,6 +167,13 @@ public class AuditServiceIntegrationTests
             UserIpAddress = "127.0.0.1"
         };
 
+        // A few values changed, two of them nested.
+        var modifiedJson = JObject.Parse((string)auditLogData.OriginalJson);
+        modifiedJson["nhc"] = "C470";
+        modifiedJson["person"]["firstName"] = "Other Name";
+        modifiedJson["diagnosis"]["description"] = "A06.7";
+        auditLogData.ModifiedJson = modifiedJson.ToString();
+
         // Act: Call CreateAuditLogAsync
         await _service.CreateAuditLogAsync(auditLogData);
 
@@ -156,9 +183,7 @@ public class AuditServiceIntegrationTests
         // Verify that one audit log was created
         Assert.AreEqual(1, allRecords.Count, "Debe haber exactamente un registro de auditoría en la base de datos.");
 
-        // The expected count of ten changes follows from comparing the original JSON against a
-        // null modified JSON, so the number depends on how the service flattens the nested objects
-        // in that JSON.
+        // Only the three changed values count; the nested ones are named by their dotted paths.
         var storedRecord = allRecords[0];
 
         // Validate basic fields
@@ -169,7 +194,11 @@ public class AuditServiceIntegrationTests
         Assert.AreEqual(auditLogData.Reason, storedRecord.Reason);
 
         // Verify changes
-        Assert.That(storedRecord.Changes.Count, Is.EqualTo(10), "Debería detectar tres cambios.");
+        Assert.That(storedRecord.Changes.Count, Is.EqualTo(3), "Debería detectar tres cambios.");
+        Assert.That(storedRecord.Changes.Select(c => $"{c.Field}:{c.OldValue.AsString}>{c.NewValue.AsString}"), Is.EquivalentTo(new[]
+        {
+            "nhc:C469>C470", "person.firstName:Test Name>Other Name", "diagnosis.description:A06.6>A06.7"
+        }));
 
     }
 
@@ -180,6 +209,8 @@ public class AuditServiceIntegrationTests
         var records = new List<AuditRecord>();
         // Twenty records with a page size of five give 20 / 5 = 4 full pages, which is the
         // TotalPages value asserted below.
+        // Each is a minute older than the one before, so newest first is insertion order here.
+        var start = DateTime.UtcNow;
         for (int i = 1; i <= 20; i++)
         {
             // Each record carries one change whose values depend on i, so a returned record can be
@@ -190,7 +221,7 @@ public class AuditServiceIntegrationTests
                 RecordId = i.ToString(),
                 UserId = $"User{i}",
                 ActionType = "Create",
-                ActionTime = DateTime.UtcNow,
+                ActionTime = start.AddMinutes(-i),
                 Reason = $"Test Reason {i}",
                 Changes = new List<AuditRecord.Change>
                 {
@@ -234,8 +265,7 @@ public class AuditServiceIntegrationTests
         // As an additional check, verify one record's content in the returned page.
         var firstRecord = paginatedResult.Records.First();
         Assert.AreEqual("TestEntity", firstRecord.EntityType);
-        // Expecting RecordId "1" first assumes the unfiltered query returns records in insertion
-        // order; if the service sorts differently, this assertion changes meaning.
+        // Newest first: the first record inserted is the newest.
         Assert.AreEqual("1", firstRecord.RecordId);
         Assert.AreEqual("User1", firstRecord.UserId);
         Assert.AreEqual("Create", firstRecord.ActionType);
@@ -253,8 +283,8 @@ public class AuditServiceIntegrationTests
 
 
     /// <summary>
-    /// This overload takes the user identity and IP address from the ClaimsPrincipal and works out
-    /// the action type itself from which of the two objects is null.
+    /// This overload takes the user identity from the ClaimsPrincipal, the IP address from the
+    /// request, and works out the action type itself from which of the two objects is null.
     /// </summary>
     [Test]
     public async Task CreateAuditLogAsync_CreatesCorrectAuditLog()
@@ -266,12 +296,15 @@ public class AuditServiceIntegrationTests
             new Claim("IpAddress", "127.0.0.1")
         }));
 
-        // Anonymous types give the stored EntityType of "AnonymousType", and the shared Id makes
-        // the record id line up with dataOriginal.Id.
+        // The stored EntityType is the type's name, and the shared Id makes the record id line up
+        // with dataOriginal.Id.
         var dataOriginal = new { Id = ObjectId.GenerateNewId(), Name = "OldName", Email = "old@example.com" };
         var dataModified = new { Id = dataOriginal.Id, Name = "NewName", Email = "new@example.com" };
 
         string reason = "Updating user details";
+        var requestAccessor = new HttpContextAccessor { HttpContext = new DefaultHttpContext() };
+        requestAccessor.HttpContext.Connection.RemoteIpAddress = IPAddress.Loopback;
+        _service = new AuditService(new DeepCopyService(), requestAccessor, NullLogger<AuditService>.Instance, _repository);
 
         // Act
         await _service.CreateAuditLogAsync(user, dataOriginal, dataModified, reason);
@@ -284,7 +317,7 @@ public class AuditServiceIntegrationTests
         var storedRecord = allRecords[0];
         // The service writes the lowercase action names "update", "create" and "delete", unlike
         // the capitalised values the tests insert directly.
-        Assert.AreEqual("AnonymousType", storedRecord.EntityType);
+        Assert.AreEqual(dataOriginal.GetType().Name, storedRecord.EntityType);
         Assert.AreEqual(dataOriginal.Id.ToString(), storedRecord.RecordId);
         Assert.AreEqual("testUser", storedRecord.UserId);
         Assert.AreEqual("update", storedRecord.ActionType);
@@ -301,18 +334,20 @@ public class AuditServiceIntegrationTests
         // it throws if the stored value is not a BSON string.
         Assert.AreEqual("OldName", nameChange.OldValue.AsString);
         Assert.AreEqual("NewName", nameChange.NewValue.AsString);
-        Assert.AreEqual("string", nameChange.ValueType);
+        // The comparer sets no value type.
+        Assert.IsNull(nameChange.ValueType);
 
         var emailChange = storedRecord.Changes.Find(c => c.Field == "Email");
         Assert.NotNull(emailChange, "There should be a change in the 'Email' field.");
         Assert.AreEqual("old@example.com", emailChange.OldValue.AsString);
         Assert.AreEqual("new@example.com", emailChange.NewValue.AsString);
-        Assert.AreEqual("string", emailChange.ValueType);
+        Assert.IsNull(emailChange.ValueType);
     }
 
     /// <summary>
-    /// With no IpAddress claim the test asserts nothing about UserIpAddress; it only checks that
-    /// creating the log does not fail.
+    /// Outside a request there is no IP address to record.
+    /// Null IP and original data should still yield a log; the companion test covers a null
+    /// modified value.
     /// </summary>
     [Test]
     public async Task CreateAuditLogAsync_WithNullIpAndDataOriginal_CreatesCorrectAuditLog()
@@ -324,8 +359,7 @@ public class AuditServiceIntegrationTests
             // No IP claim to test null IP handling
         }));
 
-        // A null original marks a creation, so every field of dataModified, Id included, is
-        // expected to show up as a change.
+        // A null original marks a creation, which records no field changes.
         object dataOriginal = null; // No original data; simulates creation
 
         var dataModified = new { Id = ObjectId.GenerateNewId(), Name = "NewName", Email = "new@example.com" };
@@ -341,27 +375,15 @@ public class AuditServiceIntegrationTests
         Assert.AreEqual(1, allRecords.Count, "There should be exactly one audit log entry.");
 
         var storedRecord = allRecords[0];
-        Assert.AreEqual("AnonymousType", storedRecord.EntityType);
+        Assert.AreEqual(dataModified.GetType().Name, storedRecord.EntityType);
         Assert.AreEqual(dataModified.Id.ToString(), storedRecord.RecordId);
         Assert.AreEqual("testUser", storedRecord.UserId);
         Assert.AreEqual("create", storedRecord.ActionType);
         Assert.AreEqual(reason, storedRecord.Reason);
+        Assert.IsNull(storedRecord.UserIpAddress);
 
         // Verify the changes recorded
-        Assert.AreEqual(3, storedRecord.Changes.Count, "There should be exactly two detected changes.");
-
-        var nameChange = storedRecord.Changes.Find(c => c.Field == "Name");
-        Assert.NotNull(nameChange, "There should be a change in the 'Name' field.");
-        // On creation the old value is stored as BsonNull, not left missing, so IsBsonNull is the
-        // right check.
-        Assert.IsTrue(nameChange.OldValue.IsBsonNull, "Old value should be null for new creations.");
-        Assert.AreEqual("NewName", nameChange.NewValue.AsString);
-        Assert.AreEqual("string", nameChange.ValueType);
-        var emailChange = storedRecord.Changes.Find(c => c.Field == "Email");
-        Assert.NotNull(emailChange, "There should be a change in the 'Email' field.");
-        Assert.IsTrue(emailChange.OldValue.IsBsonNull, "Old value should be null for new creations.");
-        Assert.AreEqual("new@example.com", emailChange.NewValue.AsString);
-        Assert.AreEqual("string", emailChange.ValueType);
+        Assert.IsEmpty(storedRecord.Changes, "A creation records no field changes.");
     }
 
     [Test]
@@ -376,6 +398,7 @@ public class AuditServiceIntegrationTests
 
         // A null modified object marks a deletion; the record id then has to come from
         // dataOriginal.
+        // A deletion records no field changes.
         object dataModified = null; // No modified data; simulates deletion
 
         var dataOriginal = new { Id = ObjectId.GenerateNewId(), Name = "OldName", Email = "old@example.com" };
@@ -391,25 +414,40 @@ public class AuditServiceIntegrationTests
         Assert.AreEqual(1, allRecords.Count, "There should be exactly one audit log entry.");
 
         var storedRecord = allRecords[0];
-        Assert.AreEqual("AnonymousType", storedRecord.EntityType);
+        Assert.AreEqual(dataOriginal.GetType().Name, storedRecord.EntityType);
         Assert.AreEqual(dataOriginal.Id.ToString(), storedRecord.RecordId);
         Assert.AreEqual("testUser", storedRecord.UserId);
         Assert.AreEqual("delete", storedRecord.ActionType);
         Assert.AreEqual(reason, storedRecord.Reason);
 
         // Verify the changes recorded
-        Assert.AreEqual(3, storedRecord.Changes.Count, "There should be exactly two detected changes.");
+        Assert.IsEmpty(storedRecord.Changes, "A deletion records no field changes.");
+    }
 
-        var nameChange = storedRecord.Changes.Find(c => c.Field == "Name");
-        Assert.NotNull(nameChange, "There should be a change in the 'Name' field.");
-        Assert.AreEqual("OldName", nameChange.OldValue.AsString, "Old value should be 'OldName'.");
-        Assert.IsTrue(nameChange.NewValue.IsBsonNull, "New value should be null for deletions.");
-        Assert.AreEqual("string", nameChange.ValueType);
+    /// <summary>
+    /// A host wires the library in as a back end does: UseMongo and AddAuditServices with a
+    /// "MongoDbAudit" section; the entry lands in that database, the user id from NameIdentifier.
+    /// </summary>
+    [Test]
+    public async Task AddAuditServices_WithUseMongo_ResolvesServiceWritingToConfiguredDatabase()
+    {
+        using var host = new HostBuilder()
+            .ConfigureAppConfiguration(configuration => configuration.AddInMemoryCollection(new Dictionary<string, string>
+            {
+                ["MongoDbAudit:ConnectionString"] = IntegrationDb.Runner.ConnectionString,
+                ["MongoDbAudit:DatabaseName"] = "HostedAuditDb"
+            }))
+            .UseMongo()
+            .ConfigureServices((context, services) => services.AddAuditServices(context.Configuration))
+            .Build();
+        using var scope = host.Services.CreateScope();
+        var service = scope.ServiceProvider.GetRequiredService<IAuditService>();
+        var user = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, "id-7"), new Claim(ClaimTypes.Name, "testUser") }));
 
-        var emailChange = storedRecord.Changes.Find(c => c.Field == "Email");
-        Assert.NotNull(emailChange, "There should be a change in the 'Email' field.");
-        Assert.AreEqual("old@example.com", emailChange.OldValue.AsString, "Old value should be 'old@example.com'.");
-        Assert.IsTrue(emailChange.NewValue.IsBsonNull, "New value should be null for deletions.");
-        Assert.AreEqual("string", emailChange.ValueType);
+        await service.CreateAuditLogAsync(user, null, new { Id = 7, Name = "New" }, "Alta");
+
+        var stored = await new AuditRecordRepository(IntegrationDb.Client.GetDatabase("HostedAuditDb")).GetAllAuditRecordsAsync();
+        Assert.AreEqual(1, stored.Count);
+        Assert.AreEqual(("7", "id-7", "create", "Alta"), (stored[0].RecordId, stored[0].UserId, stored[0].ActionType, stored[0].Reason));
     }
 }

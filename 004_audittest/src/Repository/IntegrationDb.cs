@@ -9,12 +9,18 @@ namespace audit_test.Repository
     /// <summary>
     /// As a namespace-level SetUpFixture, it starts one embedded MongoDB for every test in
     /// audit_test.Repository and disposes of it after all of them have run.
+    /// Setup fixture for the audit_test.Repository namespace; its one-time setup runs before any
+    /// fixture there.
     /// </summary>
     [SetUpFixture]
     [Category("Integration")]
     public class IntegrationDb
     {
         private const int TimeoutInSeconds = 60;
+        /// <summary>
+        /// Static setters are private, so only this class assigns them, and tests read null until
+        /// setup fills them.
+        /// </summary>
         public static IMongoDatabase Database { get; private set; } = null!;
         private static MongoDbRunner _runner = null!;
         private static MongoClient _client = null!;
@@ -73,6 +79,9 @@ namespace audit_test.Repository
             throw new TimeoutException("Timeout while starting MongoDB server.");
         }
 
+        /// <summary>
+        /// Runs once after every fixture in the namespace has finished.
+        /// </summary>
         [OneTimeTearDown]
         public void TeardownIntegrationTests()
         {

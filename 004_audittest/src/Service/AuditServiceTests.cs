@@ -1,14 +1,23 @@
 using Xunit;
+using Microsoft.Extensions.Caching.Memory;
 using Moq;
+using Moq.Protected;
+using System.Text.Json;
+using audit_logs;
 using audit_logs.Repositories.Interfaces;
 using audit_logs.Services;
 using System.Threading.Tasks;
 using System;
 using audit.Model;
 using System.Collections.Generic;
+using System.Security.Claims;
+using audit_logs.Models;
 
 namespace audit_test.Service
 {
+    /// <summary>
+    /// xUnit fixture, so NUnit SetUpFixture hooks in this assembly do not run for these facts.
+    /// </summary>
     public class AuditServiceTests
     {
         private readonly Mock<IAuditRecordRepository> _mockRepository;
@@ -71,5 +80,42 @@ namespace audit_test.Service
             await Assert.ThrowsAsync<ArgumentNullException>(() => _auditService.RecordAuditAsync(null));
         }
         #endregion
+
+        [Fact]
+        public async Task CreateAuditLogAsync_NullUserOrData_ThrowsArgumentNullException()
+        {
+            await Assert.ThrowsAsync<ArgumentNullException>(() => _auditService.CreateAuditLogAsync(null, null, new { Id = 1 }, "Alta"));
+            await Assert.ThrowsAsync<ArgumentNullException>(() => _auditService.CreateAuditLogAsync((AuditLogData)null));
+            _mockRepository.Verify(repo => repo.InsertOneAsync(It.IsAny<AuditRecord>()), Times.Never);
+        }
+
+        /// <summary>
+        /// Both copies are independent of the source: changing a nested list of the source leaves
+        /// them as they were.
+        /// </summary>
+        [Fact]
+        public async Task DeepCopyAsyncAndJsonDeepCopyAsync_GiveIndependentCopies()
+        {
+            var source = new Supplier { Name = "Acme", Cities = new List<string> { "Lima" } };
+
+            var copy = await _auditService.DeepCopyAsync(source);
+            var jsonCopy = await _auditService.JsonDeepCopyAsync(source);
+
+            source.Name = "Changed";
+            source.Cities[0] = "Quito";
+
+            foreach (var result in new[] { copy, jsonCopy })
+            {
+                Assert.NotSame(source, result);
+                Assert.Equal("Acme", result.Name);
+                Assert.Equal(new[] { "Lima" }, result.Cities);
+            }
+        }
+
+        public class Supplier
+        {
+            public string Name { get; set; }
+            public List<string> Cities { get; set; }
+        }
     }
 }

@@ -69,7 +69,7 @@ public class AuditRecord
         public static object ConvertBsonValue(BsonValue bsonValue)
         {       
               // Turns BSON into plain .NET values, recursing into arrays and documents; other
-              // types come back as the original BsonValue.
+              // scalars come back as the original BsonValue.
               if (bsonValue.IsString)  // Si es una cadena
                     return bsonValue.AsString;
 
