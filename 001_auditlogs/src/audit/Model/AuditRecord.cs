@@ -87,7 +87,7 @@ public class AuditRecord
                     BsonDouble bsonDouble => bsonDouble.Value,
                     BsonBoolean bsonBoolean => bsonBoolean.Value,
                     BsonDateTime bsonDateTime => bsonDateTime.ToUniversalTime(),
-                    _ => bsonValue
+                    _ => (object)bsonValue
                 };
         }
     }
