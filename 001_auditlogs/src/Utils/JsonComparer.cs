@@ -1,5 +1,6 @@
 using audit.Model;
 using MongoDB.Bson;
+using MongoDB.Bson.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -133,14 +134,14 @@ public class JsonComparer
                 {
                     jArray = JsonClean.CleanJArray(jArray);
 
-                    // Written through a BsonDocument so the stored value uses MongoDB JSON form.
-                    return jArray.ToBsonDocument().ToJson();
+                    // Parsed into BSON so the stored value uses MongoDB JSON form.
+                    return BsonSerializer.Deserialize<BsonArray>(jArray.ToString()).ToJson();
                 }
                 else if (jToken is JObject jObject)
                 {
                     jObject = JsonClean.CleanJObject(jObject);
 
-                    return jObject.ToBsonDocument().ToJson();
+                    return BsonDocument.Parse(jObject.ToString()).ToJson();
                 }
                 return null;
             }

@@ -172,6 +172,9 @@ public class AuditServiceIntegrationTests
         modifiedJson["nhc"] = "C470";
         modifiedJson["person"]["firstName"] = "Other Name";
         modifiedJson["diagnosis"]["description"] = "A06.7";
+        // A value that becomes an array or an object is stored as its cleaned JSON.
+        modifiedJson["unitId"] = new JArray("662760a96bdc7150b49fe29d", null);
+        modifiedJson["diagnosisAux"] = new JObject { ["name"] = "Absceso amebiano del cerebro" };
         auditLogData.ModifiedJson = modifiedJson.ToString();
 
         // Act: Call CreateAuditLogAsync
@@ -183,7 +186,7 @@ public class AuditServiceIntegrationTests
         // Verify that one audit log was created
         Assert.AreEqual(1, allRecords.Count, "Debe haber exactamente un registro de auditoría en la base de datos.");
 
-        // Only the three changed values count; the nested ones are named by their dotted paths.
+        // Only the five changed values count; the nested ones are named by their dotted paths.
         var storedRecord = allRecords[0];
 
         // Validate basic fields
@@ -194,10 +197,12 @@ public class AuditServiceIntegrationTests
         Assert.AreEqual(auditLogData.Reason, storedRecord.Reason);
 
         // Verify changes
-        Assert.That(storedRecord.Changes.Count, Is.EqualTo(3), "Debería detectar tres cambios.");
+        Assert.That(storedRecord.Changes.Count, Is.EqualTo(5), "Debería detectar cinco cambios.");
         Assert.That(storedRecord.Changes.Select(c => $"{c.Field}:{c.OldValue.AsString}>{c.NewValue.AsString}"), Is.EquivalentTo(new[]
         {
-            "nhc:C469>C470", "person.firstName:Test Name>Other Name", "diagnosis.description:A06.6>A06.7"
+            "nhc:C469>C470", "person.firstName:Test Name>Other Name", "diagnosis.description:A06.6>A06.7",
+            "unitId:662760a96bdc7150b49fe29d>[\"662760a96bdc7150b49fe29d\"]",
+            "diagnosisAux:Absceso amebiano del cerebro>{ \"name\" : \"Absceso amebiano del cerebro\" }"
         }));
 
     }
