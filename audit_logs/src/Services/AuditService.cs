@@ -36,8 +36,8 @@ public partial class AuditService(IDeepCopyService deepCopyService, IHttpContext
             return Task.FromResult<T?>(default);
 
         // Copies through Newtonsoft JSON, so only serializable members survive.
-        object jsonObject = JsonConvert.SerializeObject(source);
-        var deserializeObject = JsonConvert.DeserializeObject<T>(jsonObject.ToString());
+        string json = JsonConvert.SerializeObject(source);
+        var deserializeObject = JsonConvert.DeserializeObject<T>(json);
         return Task.FromResult(deserializeObject);
     }
 

@@ -23,7 +23,7 @@ public class DeepCopyService : IDeepCopyService
             string json = JsonConvert.SerializeObject(source);
 
             T? deserializeObject = JsonConvert.DeserializeObject<T>(json);
-            return deserializeObject is null ? Task.FromResult(default(T)) : Task.FromResult(deserializeObject);
+            return Task.FromResult(deserializeObject);
 
         }
         catch (Exception)

@@ -116,16 +116,11 @@ public class JsonComparer
             try
             {
                 obj = JsonConvert.DeserializeObject(input);
-                // Done here so a value JToken.FromObject rejects returns null before the second
-                // block.
-                JToken jToken = JToken.FromObject(obj);
             }
             catch (Exception)
             {
                 return null;
             }
-
-
 
             try
             {
