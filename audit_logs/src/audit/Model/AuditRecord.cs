@@ -67,28 +67,28 @@ public class AuditRecord
         /// </summary>
         // Método para procesar manualmente la conversión
         public static object ConvertBsonValue(BsonValue bsonValue)
-        {       
-              // Turns BSON into plain .NET values, recursing into arrays and documents; other
-              // scalars come back as the original BsonValue.
-              if (bsonValue.IsString)  // Si es una cadena
-                    return bsonValue.AsString;
+        {
+            // Turns BSON into plain .NET values, recursing into arrays and documents; other
+            // scalars come back as the original BsonValue.
+            if (bsonValue.IsString)  // Si es una cadena
+                return bsonValue.AsString;
 
-                if (bsonValue.IsBsonArray)  // Si es un array
-                    return bsonValue.AsBsonArray.Select(b => ConvertBsonValue(b)).ToList();
+            if (bsonValue.IsBsonArray)  // Si es un array
+                return bsonValue.AsBsonArray.Select(b => ConvertBsonValue(b)).ToList();
 
-                if (bsonValue.IsBsonDocument)  // Si es un documento (objeto)
-                    return bsonValue.AsBsonDocument.ToDictionary(k => k.Name, v => ConvertBsonValue(v.Value));
+            if (bsonValue.IsBsonDocument)  // Si es un documento (objeto)
+                return bsonValue.AsBsonDocument.ToDictionary(k => k.Name, v => ConvertBsonValue(v.Value));
 
-                // Si no es ninguno de los anteriores, devolver el valor original
-                return bsonValue switch
-                {
-                    BsonInt32 bsonInt32 => bsonInt32.Value,
-                    BsonInt64 bsonInt64 => bsonInt64.Value,
-                    BsonDouble bsonDouble => bsonDouble.Value,
-                    BsonBoolean bsonBoolean => bsonBoolean.Value,
-                    BsonDateTime bsonDateTime => bsonDateTime.ToUniversalTime(),
-                    _ => (object)bsonValue
-                };
+            // Si no es ninguno de los anteriores, devolver el valor original
+            return bsonValue switch
+            {
+                BsonInt32 bsonInt32 => bsonInt32.Value,
+                BsonInt64 bsonInt64 => bsonInt64.Value,
+                BsonDouble bsonDouble => bsonDouble.Value,
+                BsonBoolean bsonBoolean => bsonBoolean.Value,
+                BsonDateTime bsonDateTime => bsonDateTime.ToUniversalTime(),
+                _ => (object)bsonValue
+            };
         }
     }
 
